@@ -32,10 +32,10 @@ namespace EasyScreenshot_2._3
         private IContainer components = null;
 
         /// <summary>
-        /// Both paths end with a backslash so a file name can be appended directly.
+        /// Both paths end with the directory separator so a file name can be appended directly.
         /// </summary>
-        private string SelectiveAreaString = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "\\EasyScreenshot\\Selected Area\\";
-        private string TemporaryImage = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures) + "\\EasyScreenshot\\Temporary\\";
+        private string SelectiveAreaString = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "EasyScreenshot", "Selected Area") + Path.DirectorySeparatorChar;
+        private string TemporaryImage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "EasyScreenshot", "Temporary") + Path.DirectorySeparatorChar;
 
 
         /// <summary>
@@ -370,7 +370,9 @@ namespace EasyScreenshot_2._3
             {
                 if (Settings.Default.Copytoclipboard == true)
                 {
-                    Clipboard.SetImage(image);
+                    // The clipboard gets its own copy: under Mono it keeps the bitmap it is
+                    // given and reads it when another program asks, after this one is disposed.
+                    Clipboard.SetImage(new Bitmap(image));
                 }
 
                 if (Settings.Default.Prompttosave == true)
@@ -589,7 +591,9 @@ namespace EasyScreenshot_2._3
 
                 if (Settings.Default.Copytoclipboard == true)
                 {
-                    Clipboard.SetImage(yourBitmap);
+                    // The clipboard gets its own copy: under Mono it keeps the bitmap it is
+                    // given and reads it when another program asks, after this one is disposed.
+                    Clipboard.SetImage(new Bitmap(yourBitmap));
                 }
 
                 if (Settings.Default.Prompttosave == true)
