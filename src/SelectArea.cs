@@ -110,7 +110,7 @@ namespace EasyScreenshot_2._3
             string start = "--" + boundary;
             string end = "--" + boundary + "--";
 
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://twitpic.com/api/upload");
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Settings.Default.uploadurl + "upload");
             req.PreAuthenticate = true;
             req.AllowWriteStreamBuffering = true;
             req.ContentType = "multipart/form-data; boundary=" + boundary;
@@ -180,7 +180,7 @@ namespace EasyScreenshot_2._3
             string start = "--" + boundary;
             string end = "--" + boundary + "--";
 
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create("https://twitpic.com/api/uploadAndPost");
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(Settings.Default.uploadurl + "uploadAndPost");
             req.PreAuthenticate = true;
             req.AllowWriteStreamBuffering = true;
             req.ContentType = "multipart/form-data; boundary=" + boundary;

@@ -1,9 +1,12 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,6 +28,7 @@ namespace ScreenshotTool.Tests
         static readonly string SelectedArea = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), "EasyScreenshot", "Selected Area");
         readonly main mainForm;
         readonly DateTime started = DateTime.Now.AddSeconds(-1);
+        Process server;
 
         public ScreenshotToolTests()
         {
@@ -42,6 +46,10 @@ namespace ScreenshotTool.Tests
             }
             mainForm.Dispose();
             FirstStart();
+            if (server != null)
+            {
+                server.Kill();
+            }
         }
 
         /// <summary>
@@ -182,6 +190,72 @@ namespace ScreenshotTool.Tests
             mainForm.Notifications.BalloonTipIcon = ToolTipIcon.Info;
             Raise(mainForm.Notifications, typeof(NotifyIcon), "OnBalloonTipClicked", EventArgs.Empty);
             Assert.Equal("http://127.0.0.1/abc", Clipboard.GetText());
+        }
+
+        /// <summary>
+        /// Starts the stand-in upload server on a free loopback port and points the uploads at it.
+        /// </summary>
+        void StartServer(string account)
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            server = Process.Start(new ProcessStartInfo("mono", "UploadServer.exe " + port + " " + account) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
+            Assert.StartsWith("Listening", server.StandardOutput.ReadLine());
+            Settings.Default.uploadurl = "http://127.0.0.1:" + port + "/api/";
+        }
+
+        void OwnAccount(string password)
+        {
+            StartServer("alice:secret");
+            Settings.Default.yourtwitter = true;
+            Settings.Default.user = "alice";
+            Settings.Default.pass = password;
+        }
+
+        [Fact]
+        public void OwnAccountUploadShowsTheUrlThatServesTheCapture()
+        {
+            OwnAccount("secret");
+            Drag(new Rectangle(500, 400, 120, 80));
+            Assert.Equal(ToolTipIcon.Info, mainForm.Notifications.BalloonTipIcon);
+            string url = mainForm.Notifications.BalloonTipTitle;
+            Assert.StartsWith(Settings.Default.uploadurl.Replace("api/", ""), url);
+            using (Bitmap served = new Bitmap(new MemoryStream(new WebClient().DownloadData(url))))
+            {
+                Assert.Equal(new Size(120, 80), served.Size);
+            }
+        }
+
+        [Fact]
+        public void UploadAndPostCarriesTheMessage()
+        {
+            OwnAccount("secret");
+            Settings.Default.yourtweet = true;
+            Drag(new Rectangle(500, 400, 120, 80));
+            string posted = server.StandardOutput.ReadLine();
+            Assert.StartsWith("Uploaded by ", posted);
+            Assert.EndsWith(" " + mainForm.Notifications.BalloonTipTitle, posted);
+        }
+
+        [Fact]
+        public void SharedAccountUploads()
+        {
+            StartServer("SharedUploadAccount:YOUR_PASSWORD_HERE");
+            Settings.Default.estwitter = true;
+            Drag(new Rectangle(500, 400, 120, 80));
+            Assert.Equal(ToolTipIcon.Info, mainForm.Notifications.BalloonTipIcon);
+            Assert.EndsWith(" " + mainForm.Notifications.BalloonTipTitle, server.StandardOutput.ReadLine());
+        }
+
+        [Fact]
+        public void WrongPasswordReportsTheFailure()
+        {
+            OwnAccount("wrong");
+            Drag(new Rectangle(500, 400, 120, 80));
+            Assert.Equal(ToolTipIcon.Error, mainForm.Notifications.BalloonTipIcon);
+            Assert.Equal("Invalid Twitter username or password", mainForm.Notifications.BalloonTipText);
         }
     }
 }

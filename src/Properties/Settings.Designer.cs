@@ -167,5 +167,13 @@ namespace EasyScreenshot_2._3.Properties
             get { return ((bool)(this["upfail"])); }
             set { this["upfail"] = value; }
         }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("https://twitpic.com/api/")]
+        public string uploadurl
+        {
+            get { return ((string)(this["uploadurl"])); }
+            set { this["uploadurl"] = value; }
+        }
     }
 }
