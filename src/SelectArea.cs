@@ -46,6 +46,7 @@ namespace EasyScreenshot_2._3
         int width = 0;
         int height = 0;
         private Rectangle rect;
+        private Point anchor;
         Pen pen = null;
 
 
@@ -91,9 +92,8 @@ namespace EasyScreenshot_2._3
         }
 
         /// <summary>
-        /// Posts the file and credentials as one multipart form and returns the raw response body.
-        /// GetResponse throws WebException when the server answers with an error status or cannot
-        /// be reached.
+        /// Posts the file and credentials as one multipart form and returns the raw response body,
+        /// or a fail answer when the server answers with an error status or cannot be reached.
         /// </summary>
         private string UploadPicture(string path, string username, string password, string message)
         {
@@ -149,19 +149,28 @@ namespace EasyScreenshot_2._3
             // This must equal the exact byte count written and be set before GetRequestStream.
             req.ContentLength = fixData.Length;
 
-            using (Stream stream = req.GetRequestStream())
+            try
             {
-                stream.Write(fixData, 0, fixData.Length);
-                stream.Flush();
-                // The body is fully written and closed before GetResponse, which sends the request
-                // and waits for the reply.
-                stream.Close();
-
-                using (WebResponse response = req.GetResponse())
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                using (Stream stream = req.GetRequestStream())
                 {
-                    results = reader.ReadToEnd();
+                    stream.Write(fixData, 0, fixData.Length);
+                    stream.Flush();
+                    // The body is fully written and closed before GetResponse, which sends the
+                    // request and waits for the reply.
+                    stream.Close();
+
+                    using (WebResponse response = req.GetResponse())
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        results = reader.ReadToEnd();
+                    }
                 }
+            }
+            catch (WebException ex)
+            {
+                // An error status or an unreachable server fails the upload. The answer then takes
+                // the server's own fail form, so the caller goes on and deletes the file.
+                results = "<rsp stat=\"fail\"><err code=\"" + ex.Status + "\" /></rsp>";
             }
             return results;
         }
@@ -221,17 +230,24 @@ namespace EasyScreenshot_2._3
 
             req.ContentLength = fixData.Length;
 
-            using (Stream stream = req.GetRequestStream())
+            try
             {
-                stream.Write(fixData, 0, fixData.Length);
-                stream.Flush();
-                stream.Close();
-
-                using (WebResponse response = req.GetResponse())
-                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                using (Stream stream = req.GetRequestStream())
                 {
-                    results = reader.ReadToEnd();
+                    stream.Write(fixData, 0, fixData.Length);
+                    stream.Flush();
+                    stream.Close();
+
+                    using (WebResponse response = req.GetResponse())
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                    {
+                        results = reader.ReadToEnd();
+                    }
                 }
+            }
+            catch (WebException ex)
+            {
+                results = "<rsp stat=\"fail\"><err code=\"" + ex.Status + "\" /></rsp>";
             }
             return results;
         }
@@ -264,6 +280,7 @@ namespace EasyScreenshot_2._3
         {
             // A press starts a zero-size rectangle anchored at the cursor. Invalidate clears the
             // rectangle left from the previous drag.
+            anchor = e.Location;
             rect = new Rectangle(e.X, e.Y, 0, 0);
             Invalidate();
         }
@@ -272,9 +289,9 @@ namespace EasyScreenshot_2._3
         {
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
-                // Only a left-button drag resizes, and the anchor stays at the press point. Width
-                // and height go negative when the cursor is above or left of the anchor.
-                rect = new Rectangle(rect.Left, rect.Top, e.X - rect.Left, e.Y - rect.Top);
+                // Only a left-button drag resizes, and the anchor stays at the press point. The
+                // rectangle spans from the anchor to the cursor in any direction.
+                rect = Rectangle.FromLTRB(Math.Min(anchor.X, e.X), Math.Min(anchor.Y, e.Y), Math.Max(anchor.X, e.X), Math.Max(anchor.Y, e.Y));
             }
 
             // Repaints on every move so the outline follows the cursor.
@@ -283,6 +300,8 @@ namespace EasyScreenshot_2._3
 
         private void SelectArea_Paint(object sender, PaintEventArgs e)
         {
+            // With neither line setting on, no outline is drawn.
+            pen = null;
 
             if (Settings.Default.redline == true)
             {
@@ -298,12 +317,20 @@ namespace EasyScreenshot_2._3
             // A new pen is created on each paint and disposed here when drawing ends.
             using (pen)
             {
-                e.Graphics.DrawRectangle(pen, rect);
+                if (pen != null)
+                {
+                    e.Graphics.DrawRectangle(pen, rect);
+                }
             }
         }
 
         private void SelectArea_MouseUp(object sender, MouseEventArgs e)
         {
+            // A click without a drag selects nothing; the overlay stays for a drag or Ctrl+C.
+            if (rect.Width == 0 || rect.Height == 0)
+            {
+                return;
+            }
 
             y = rect.Y;
             x = rect.X;
@@ -414,7 +441,7 @@ namespace EasyScreenshot_2._3
                         File.Delete(tempLocation);
                     }
 
-                    if (Settings.Default.yourtweet == true)
+                    if (Settings.Default.yourtweet == true && Settings.Default.yourtwitter == true)
                     {
                         Answer = UploadPictureAndPost(tempLocation, username, password, "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
                         File.Delete(tempLocation);
@@ -427,12 +454,13 @@ namespace EasyScreenshot_2._3
                         string date2 = dateTime2.ToString("yyyy-MM-dd HH_mm_ss");
 
                         // This can produce the same name as the first temp file within the same
-                        // second. That causes no clash, because the first file is already deleted
-                        // by now.
+                        // second. That causes no clash: the first file is already deleted by now,
+                        // or, when no upload to the user's own account ran, replaced here and
+                        // deleted below.
                         string TemporaryFile2 = TemporaryImage + date2 + ".jpg";
                         image.Save(TemporaryFile2, ImageFormat.Jpeg);
                         //Upload the image to EasyScreenshot's twitter.
-                        Answer = UploadPictureAndPost(TemporaryFile2, "SharedUploadAccount", "YOUR_PASSWORD_HERE", "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
+                        Answer = UploadPictureAndPost(TemporaryFile2, Settings.Default.esuser, Settings.Default.espass, "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
                         File.Delete(TemporaryFile2);
                     }
 
@@ -630,7 +658,7 @@ namespace EasyScreenshot_2._3
                         File.Delete(tempLocation);
                     }
 
-                    if (Settings.Default.yourtweet == true)
+                    if (Settings.Default.yourtweet == true && Settings.Default.yourtwitter == true)
                     {
                         Answer = UploadPictureAndPost(tempLocation, username, password, "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
                         File.Delete(tempLocation);
@@ -642,12 +670,13 @@ namespace EasyScreenshot_2._3
                         string date2 = dateTime2.ToString("yyyy-MM-dd HH_mm_ss");
 
                         // This can produce the same name as the first temp file within the same
-                        // second. That causes no clash, because the first file is already deleted
-                        // by now.
+                        // second. That causes no clash: the first file is already deleted by now,
+                        // or, when no upload to the user's own account ran, replaced here and
+                        // deleted below.
                         string TemporaryFile2 = TemporaryImage + date2 + ".jpg";
                         yourBitmap.Save(TemporaryFile2, ImageFormat.Jpeg);
                         //Upload the image to EasyScreenshot's twitter.
-                        Answer = UploadPictureAndPost(TemporaryFile2, "SharedUploadAccount", "YOUR_PASSWORD_HERE", "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
+                        Answer = UploadPictureAndPost(TemporaryFile2, Settings.Default.esuser, Settings.Default.espass, "Uploaded by EasyScreenshot 2.3 @ www.shotmaker.example");
                         File.Delete(TemporaryFile2);
                     }
                     //check the response for success or failure
@@ -760,6 +789,7 @@ namespace EasyScreenshot_2._3
 
                 yourBitmap.Dispose();
                 g.Dispose();
+                WaterMarkColor.Dispose();
             }
 
             //dispose resources

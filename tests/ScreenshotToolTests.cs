@@ -104,6 +104,13 @@ namespace ScreenshotTool.Tests
             SelectArea area = OpenOverlay();
             Assert.True(area.Visible);
             Assert.False(mainForm.Visible);
+            // With neither outline colour on, the overlay paints without an outline.
+            Settings.Default.redline = false;
+            using (Bitmap canvas = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(canvas))
+            {
+                Raise(area, typeof(Control), "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, 100, 100)));
+            }
             area.Close();
         }
 
@@ -115,6 +122,11 @@ namespace ScreenshotTool.Tests
             {
                 Assert.Equal(new Size(120, 80), saved.Size);
                 Assert.Equal(ImageFormat.Jpeg, saved.RawFormat);
+            }
+            // A drag up and to the left captures the same area.
+            using (Bitmap saved = Capture(new Rectangle(620, 480, -120, -80)))
+            {
+                Assert.Equal(new Size(120, 80), saved.Size);
             }
             Assert.True(Clipboard.ContainsImage());
             // Mono reads back no image, but asking for one reads the bitmap the clipboard keeps.
@@ -128,6 +140,9 @@ namespace ScreenshotTool.Tests
         {
             SelectArea area = OpenOverlay();
             Raise(area, typeof(Control), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+            // A click without a drag leaves the overlay open.
+            Raise(area, typeof(Control), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+            Assert.Same(area, Application.OpenForms["SelectArea"]);
             Raise(area, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.C | Keys.Control));
             Assert.Null(Application.OpenForms["SelectArea"]);
             Assert.True(mainForm.Visible);
@@ -242,7 +257,10 @@ namespace ScreenshotTool.Tests
         [Fact]
         public void SharedAccountUploads()
         {
-            StartServer("SharedUploadAccount:YOUR_PASSWORD_HERE");
+            // The shared account comes from the program's .config file.
+            StartServer("team:teampass");
+            Settings.Default["esuser"] = "team";
+            Settings.Default["espass"] = "teampass";
             Settings.Default.estwitter = true;
             Drag(new Rectangle(500, 400, 120, 80));
             Assert.Equal(ToolTipIcon.Info, mainForm.Notifications.BalloonTipIcon);
@@ -256,6 +274,14 @@ namespace ScreenshotTool.Tests
             Drag(new Rectangle(500, 400, 120, 80));
             Assert.Equal(ToolTipIcon.Error, mainForm.Notifications.BalloonTipIcon);
             Assert.Equal("Invalid Twitter username or password", mainForm.Notifications.BalloonTipText);
+            // With the server gone, the capture ends as usual and leaves no temporary file.
+            server.Kill();
+            server.WaitForExit();
+            server = null;
+            Drag(new Rectangle(500, 400, 120, 80));
+            Assert.True(mainForm.Visible);
+            Assert.Null(Application.OpenForms["SelectArea"]);
+            Assert.Empty(Directory.GetFiles(Path.Combine(SelectedArea, "..", "Temporary")).Where(f => File.GetLastWriteTime(f) >= started));
         }
     }
 }

@@ -1,10 +1,11 @@
+using System.ComponentModel;
 using System.Configuration;
 using System.Drawing;
 
 namespace EasyScreenshot_2._3.Properties
 {
     /// <summary>
-    /// The user's settings, as the settings designer writes them: each one is kept per user and
+    /// The settings, as the settings designer writes them: each user setting is kept per user and
     /// starts from its default until the settings page saves a change.
     /// </summary>
     internal sealed partial class Settings : ApplicationSettingsBase
@@ -174,6 +175,26 @@ namespace EasyScreenshot_2._3.Properties
         {
             get { return ((string)(this["uploadurl"])); }
             set { this["uploadurl"] = value; }
+        }
+
+        /// <summary>
+        /// The shared upload account, set for all users in the program's .config file and kept off
+        /// the settings page.
+        /// </summary>
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("SharedUploadAccount")]
+        [Browsable(false)]
+        public string esuser
+        {
+            get { return ((string)(this["esuser"])); }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("YOUR_PASSWORD_HERE")]
+        [Browsable(false)]
+        public string espass
+        {
+            get { return ((string)(this["espass"])); }
         }
     }
 }
