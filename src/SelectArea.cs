@@ -475,19 +475,9 @@ namespace EasyScreenshot_2._3
                     // each later call overwrites Answer.
                     doc.LoadXml(Answer);
 
-                    string anwtostring = Answer.ToString();
-
-                    string fail = "fail";
-
-                    string err_code = "err code";
-
-                    string ok = "ok";
-
-                    string rsp = "status";
-
                     // Success is decided by plain substring tests on the raw response, not by the
                     // parsed XML. Both "ok" and "status" must appear somewhere in the text.
-                    if (anwtostring.Contains(ok) && anwtostring.Contains(rsp))
+                    if (Answer.Contains("ok") && Answer.Contains("status"))
                     {
                         // A document has a single root, so this loop runs at most once, and only
                         // when the root element is rsp.
@@ -501,7 +491,7 @@ namespace EasyScreenshot_2._3
                                 switch (MessageBox.Show("The upload was successfull! Do you want to copy the URL to the clipboard?", "Upload was a Success!", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk))
                                 {
                                     case DialogResult.Yes:
-                                        Clipboard.SetText(xmlurl.ToString());
+                                        Clipboard.SetText(xmlurl);
                                         break;
                                     case DialogResult.No:
                                         break;
@@ -526,11 +516,11 @@ namespace EasyScreenshot_2._3
 
                     // Error codes are matched as substrings of the whole response, so more than
                     // one code can trigger an alert. Each later balloon replaces the earlier one.
-                    if (anwtostring.Contains(fail) && anwtostring.Contains(err_code))
+                    if (Answer.Contains("fail") && Answer.Contains("err code"))
                     {
                         if (Settings.Default.tooltip == true && Settings.Default.upfail == true)
                         {
-                            if (anwtostring.Contains("1002"))
+                            if (Answer.Contains("1002"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -538,7 +528,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1003"))
+                            if (Answer.Contains("1003"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -546,7 +536,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1001"))
+                            if (Answer.Contains("1001"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -554,7 +544,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1004"))
+                            if (Answer.Contains("1004"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -566,19 +556,19 @@ namespace EasyScreenshot_2._3
 
                         if (Settings.Default.messagebox == true && Settings.Default.upfail == true)
                         {
-                            if (anwtostring.Contains("1002"))
+                            if (Answer.Contains("1002"))
                             {
                                 MessageBox.Show("Image not found.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1003"))
+                            if (Answer.Contains("1003"))
                             {
                                 MessageBox.Show("Invalid Image type.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1001"))
+                            if (Answer.Contains("1001"))
                             {
                                 MessageBox.Show("Invalid Twitter username or password,\n Please check your details on the settings page", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1004"))
+                            if (Answer.Contains("1004"))
                             {
                                 MessageBox.Show("Image larger than 4mb.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
@@ -686,17 +676,7 @@ namespace EasyScreenshot_2._3
                     doc.XmlResolver = null;
                     doc.LoadXml(Answer);
 
-                    string anwtostring = Answer.ToString();
-
-                    string fail = "fail";
-
-                    string err_code = "err code";
-
-                    string ok = "ok";
-
-                    string rsp = "status";
-
-                    if (anwtostring.Contains(ok) && anwtostring.Contains(rsp))
+                    if (Answer.Contains("ok") && Answer.Contains("status"))
                     {
                         XmlNodeList rspindex = doc.SelectNodes("/rsp");
                         foreach (XmlNode mediaurl in rspindex)
@@ -708,7 +688,7 @@ namespace EasyScreenshot_2._3
                                 switch (MessageBox.Show("The upload was successfull! Do you want to copy the URL to the clipboard?", "Upload was a Success!", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk))
                                 {
                                     case DialogResult.Yes:
-                                        Clipboard.SetText(xmlurl.ToString());
+                                        Clipboard.SetText(xmlurl);
                                         break;
                                     case DialogResult.No:
                                         break;
@@ -727,11 +707,11 @@ namespace EasyScreenshot_2._3
                         }
                     }
 
-                    if (anwtostring.Contains(fail) && anwtostring.Contains(err_code))
+                    if (Answer.Contains("fail") && Answer.Contains("err code"))
                     {
                         if (Settings.Default.tooltip == true && Settings.Default.upfail == true)
                         {
-                            if (anwtostring.Contains("1002"))
+                            if (Answer.Contains("1002"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -739,7 +719,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1003"))
+                            if (Answer.Contains("1003"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -747,7 +727,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1001"))
+                            if (Answer.Contains("1001"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -755,7 +735,7 @@ namespace EasyScreenshot_2._3
                                 systemtray.Notifications.BalloonTipTitle = "Image failed to upload";
                                 systemtray.Notifications.ShowBalloonTip(1);
                             }
-                            if (anwtostring.Contains("1004"))
+                            if (Answer.Contains("1004"))
                             {
                                 main systemtray = (main)Application.OpenForms["main"];
                                 systemtray.Notifications.BalloonTipIcon = ToolTipIcon.Error;
@@ -767,19 +747,19 @@ namespace EasyScreenshot_2._3
 
                         if (Settings.Default.messagebox == true && Settings.Default.upfail == true)
                         {
-                            if (anwtostring.Contains("1002"))
+                            if (Answer.Contains("1002"))
                             {
                                 MessageBox.Show("Image not found.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1003"))
+                            if (Answer.Contains("1003"))
                             {
                                 MessageBox.Show("Invalid Image type.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1001"))
+                            if (Answer.Contains("1001"))
                             {
                                 MessageBox.Show("Invalid Twitter username or password,\n Please check your details on the settings page", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
-                            if (anwtostring.Contains("1004"))
+                            if (Answer.Contains("1004"))
                             {
                                 MessageBox.Show("Image larger than 4mb.", "Image failed to upload", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
