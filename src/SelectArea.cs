@@ -104,7 +104,7 @@ namespace EasyScreenshot_2._3
             // same encoding below gives back the original image bytes. For example, 0xFF becomes
             // 'ÿ' and then 0xFF again, whereas UTF-8 would turn each byte above 0x7F into two
             // bytes.
-            string format = Encoding.GetEncoding("iso-8859-1").GetString(image);
+            string imageText = Encoding.GetEncoding("iso-8859-1").GetString(image);
             // A fresh GUID makes it unlikely that the boundary text occurs inside the image bytes.
             string boundary = Guid.NewGuid().ToString();
             string start = "--" + boundary;
@@ -126,7 +126,7 @@ namespace EasyScreenshot_2._3
             data.AppendLine();
             // AppendLine ends each line with CRLF on Windows, which the multipart format expects
             // between headers and content.
-            data.AppendLine(format);
+            data.AppendLine(imageText);
 
             data.AppendLine(start);
             data.AppendLine("Content-Disposition: form-data; name=\"username\";");
@@ -184,7 +184,7 @@ namespace EasyScreenshot_2._3
             string results = String.Empty;
 
             byte[] image = File.ReadAllBytes(path);
-            string format = Encoding.GetEncoding("iso-8859-1").GetString(image);
+            string imageText = Encoding.GetEncoding("iso-8859-1").GetString(image);
             string boundary = Guid.NewGuid().ToString();
             string start = "--" + boundary;
             string end = "--" + boundary + "--";
@@ -201,7 +201,7 @@ namespace EasyScreenshot_2._3
             data.AppendLine("Content-Disposition: file; name=\"media\"; filename=\"" + path + "\"");
             data.AppendLine("Content-Type: image/" + Path.GetExtension(path).ToLower().Substring(1, Path.GetExtension(path).Length - 1));
             data.AppendLine();
-            data.AppendLine(format);
+            data.AppendLine(imageText);
 
             data.AppendLine(start);
             data.AppendLine("Content-Disposition: form-data; name=\"username\";");
@@ -482,9 +482,9 @@ namespace EasyScreenshot_2._3
                         // A document has a single root, so this loop runs at most once, and only
                         // when the root element is rsp.
                         XmlNodeList rspindex = doc.SelectNodes("/rsp");
-                        foreach (XmlNode mediaurl in rspindex)
+                        foreach (XmlNode rsp in rspindex)
                         {
-                            string xmlurl = mediaurl["mediaurl"].InnerText;
+                            string xmlurl = rsp["mediaurl"].InnerText;
 
                             if (Settings.Default.messagebox == true && Settings.Default.upsuc == true)
                             {
@@ -679,9 +679,9 @@ namespace EasyScreenshot_2._3
                     if (Answer.Contains("ok") && Answer.Contains("status"))
                     {
                         XmlNodeList rspindex = doc.SelectNodes("/rsp");
-                        foreach (XmlNode mediaurl in rspindex)
+                        foreach (XmlNode rsp in rspindex)
                         {
-                            string xmlurl = mediaurl["mediaurl"].InnerText;
+                            string xmlurl = rsp["mediaurl"].InnerText;
 
                             if (Settings.Default.messagebox == true && Settings.Default.upsuc == true)
                             {
